@@ -182,7 +182,7 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost
             // other host registers an accept-all predicate and does not call FilterMetadata.
             switch (functionBuilderHostViewModel.HostingApp)
             {
-                case HostingAppEnum.MsExcel:
+                case HostingAppEnum.Excel:
                     {
                         // In Excel every function stays visible unless its Id is in the exclusion
                         // list. The comparison ignores case, so an Id of "bdh.1pt" is hidden as
@@ -196,7 +196,7 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost
                         FilterMetadata(container);
                         break;
                     }
-                case HostingAppEnum.MsWord:
+                case HostingAppEnum.Word:
                     {
                         // In Word this is an allow-list. Only "BDP" and "BDH.1pt" (any casing)
                         // stay visible, and every other function is hidden.

@@ -94,6 +94,7 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
         private readonly object _syncObject = new object();
 
         private ExcelAddress _excelAddress;
+        private SmartClientHostAdapter _hostAdapter;
 
         private Microsoft.Practices.Prism.Events.SubscriptionToken _subscriptionTokenCloseFunctionBuilderEvent;
         private Microsoft.Practices.Prism.Events.SubscriptionToken _subscriptionTokenPositionAndShowFunctionBuilderEvent;
@@ -198,12 +199,21 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
         }
 
         /// <summary>
-        /// Gets or sets the SmartClientHostAdapter
+        /// Gets or sets the SmartClientHostAdapter. Setting it reads HostingApp from the
+        /// adapter's initialization parameters, so host-specific registrations can use it.
         /// </summary>
         /// <value>
         /// The host logging service message sink.
         /// </value>
-        public SmartClientHostAdapter HostAdapter { get; set; }
+        public SmartClientHostAdapter HostAdapter
+        {
+            get => _hostAdapter;
+            set
+            {
+                _hostAdapter = value;
+                HostingApp = GetHostingApp();
+            }
+        }
 
         /// <summary>
         /// Gets or sets the hwnd source of the application window.

@@ -1,0 +1,6 @@
+namespace Talrotro.ApiService
+{
+    public interface IApiService { }
+
+    public class ApiService : IApiService { }
+}

@@ -1,0 +1,4 @@
+namespace Talrotro.FunctionBuilder.Metadata.Interfaces
+{
+    public interface IFunctionMetadataCustomFilter { }
+}

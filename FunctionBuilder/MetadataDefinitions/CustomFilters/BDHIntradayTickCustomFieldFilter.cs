@@ -1,0 +1,6 @@
+using Talrotro.FunctionBuilder.Metadata.Interfaces;
+
+namespace Talrotro.FunctionBuilder.MetadataDefinitions.CustomFilters
+{
+    public class BDHIntradayTickCustomFieldFilter : IFunctionMetadataCustomFilter { }
+}

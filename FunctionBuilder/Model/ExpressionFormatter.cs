@@ -1,0 +1,25 @@
+using System.Linq;
+using Talrotro.FunctionBuilder.Common.Exceptions;
+using Talrotro.FunctionBuilder.Common.Interfaces;
+using Talrotro.FunctionBuilder.Model.DataModel;
+
+namespace Talrotro.FunctionBuilder.Model
+{
+    public class ExpressionFormatter : IExpressionFormatter
+    {
+        public string FormatAsExcelExpression(IFbTokenHierarchy tokenHierarchy)
+        {
+            if (tokenHierarchy.Errors.Any())
+            {
+                throw new FormatExpressionFailedException("The formula has errors: " + string.Join(" ", tokenHierarchy.Errors.Select(e => e.Text)));
+            }
+            return "=" + Format(tokenHierarchy);
+        }
+
+        /// <summary>Errors are written as they were typed.</summary>
+        public string Format(IFbTokenHierarchy tokenHierarchy)
+        {
+            return string.Concat(tokenHierarchy.Children.Select(t => t.Text));
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.Model
+{
+    public interface IPrependAndAppendTokenAnalyzer { }
+
+    public class PrependAndAppendTokenAnalyzer : IPrependAndAppendTokenAnalyzer { }
+}

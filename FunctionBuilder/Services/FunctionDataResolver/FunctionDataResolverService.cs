@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.Services.FunctionDataResolver
+{
+    public interface IFunctionDataResolverService { }
+
+    public class FunctionDataResolverService : IFunctionDataResolverService { }
+}

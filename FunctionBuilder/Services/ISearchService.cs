@@ -1,0 +1,4 @@
+namespace Talrotro.FunctionBuilder.Services
+{
+    public interface ISearchService { }
+}

@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.Services.Matching
+{
+    public interface IMatchingService { }
+
+    public class FunctionMatcher : IMatchingService { }
+}

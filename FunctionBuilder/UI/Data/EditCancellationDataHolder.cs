@@ -1,0 +1,4 @@
+namespace Talrotro.FunctionBuilder.UI.Data
+{
+    public class EditCancellationDataHolder { }
+}

@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.UI.ExternalValueManagement
+{
+    public interface IExternalValueManager { }
+
+    public class ExternalValueManager : IExternalValueManager { }
+}

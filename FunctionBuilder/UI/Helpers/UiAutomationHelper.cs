@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.UI.Helpers
+{
+    public interface IUiAutomationHelper { }
+
+    public class UiAutomationHelper : IUiAutomationHelper { }
+}

@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.UI.Interfaces
+{
+    public interface IAutocomplete { }
+
+    public interface IPrompt { }
+}

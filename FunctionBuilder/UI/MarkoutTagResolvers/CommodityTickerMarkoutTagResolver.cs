@@ -1,0 +1,6 @@
+using Markout.Input.Interfaces;
+
+namespace Talrotro.FunctionBuilder.UI.MarkoutTagResolvers
+{
+    public class CommodityTickerMarkoutTagResolver : IExternalTagResolver { }
+}

@@ -1,0 +1,4 @@
+namespace Talrotro.FunctionBuilder.UI
+{
+    public class UserActionManager { }
+}

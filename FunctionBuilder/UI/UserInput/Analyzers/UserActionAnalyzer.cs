@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.UI.UserInput.Analyzers
+{
+    public interface IUserActionAnalyzer { }
+
+    public class UserActionAnalyzer : IUserActionAnalyzer { }
+}

@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.UI.UserInput.ErrorsAndWarnings
+{
+    public interface IErrorsAndWarningsProcessor { }
+
+    public class ErrorsAndWarningsProcessor : IErrorsAndWarningsProcessor { }
+}

@@ -1,0 +1,4 @@
+namespace Talrotro.FunctionBuilder.UI.UserInput.Interfaces
+{
+    public interface IUserActionProcessorHelper { }
+}

@@ -1,0 +1,6 @@
+using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
+
+namespace Talrotro.FunctionBuilder.UI.UserInput
+{
+    public class UserActionProcessorHelper : IUserActionProcessorHelper { }
+}

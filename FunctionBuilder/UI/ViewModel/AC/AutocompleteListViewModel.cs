@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
+{
+    public interface IAutocompleteListViewModel { }
+
+    public class AutocompleteListViewModel : IAutocompleteListViewModel { }
+}

@@ -1,0 +1,6 @@
+namespace Talrotro.FunctionBuilder.UI.ViewModel.Interfaces
+{
+    public interface IAutocompleteViewModel { }
+
+    public interface IAutocompleteFilterUiViewModel { }
+}
