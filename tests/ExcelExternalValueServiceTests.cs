@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Talrotro.FunctionBuilder.Common.Data;
 using Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Excel;
 using Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Interfaces;
@@ -24,14 +25,14 @@ public class ExcelExternalValueServiceTests
         new ExcelExternalValueService { ExcelHelper = new ExcelHelper(), ExcelResolver = resolver };
 
     [Fact]
-    public void CellReferencesAreResolvedAndUserValuesKeepTheirText()
+    public async Task CellReferencesAreResolvedAndUserValuesKeepTheirText()
     {
         var resolver = new CellResolver();
         var cell = new ExternalValue { TextValue = "Sheet1!B2", IsValueLiteral = true };
         var typed = new ExternalValue { TextValue = "IBM US Equity", IsValueLiteral = false };
         var literal = new ExternalValue { TextValue = "PX_LAST", IsValueLiteral = true };
 
-        var result = Service(resolver).GetExternalValueAsync(new[] { cell, typed, literal }).Result.ToList();
+        var result = (await Service(resolver).GetExternalValueAsync(new[] { cell, typed, literal })).ToList();
 
         Assert.Equal(new[] { cell }, resolver.Received);
         Assert.Equal(new[] { cell, typed }, result);
@@ -41,13 +42,11 @@ public class ExcelExternalValueServiceTests
     }
 
     [Fact]
-    public void NothingToResolveGivesAnEmptyResultWithoutTheResolver()
+    public async Task NothingToResolveGivesAnEmptyResultWithoutTheResolver()
     {
         var literal = new ExternalValue { TextValue = "PX_LAST", IsValueLiteral = true };
 
-        var task = Service(null).GetExternalValueAsync(new[] { literal });
-
-        Assert.Empty(task.Result);
+        Assert.Empty(await Service(null).GetExternalValueAsync(new[] { literal }));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
-// Stand-in for Microsoft.Office.Interop.Excel: Excel is a host program, so this is a plain
+// Stand-in for Microsoft.Office.Interop.Excel and for GarneLix.Excel.HostExcelApp, which finds
+// the running Excel by its moniker. Excel is a host program, so this is a plain
 // in-memory workbook model with the members the host calls. Cells keep formulas and values;
 // nothing is calculated. A formula whose parentheses or quotes don't balance is rejected, as
 // Excel rejects it.
