@@ -86,7 +86,7 @@ namespace Microsoft.Practices.Unity
                 {
                     return this;
                 }
-                if (type.IsInterface || type.IsAbstract || name != null)
+                if (type.IsInterface || type.IsAbstract)
                 {
                     throw new InvalidOperationException($"Resolution of {type.FullName} named '{name}' failed: it is not registered.");
                 }
