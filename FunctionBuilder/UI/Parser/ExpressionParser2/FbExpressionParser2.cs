@@ -186,7 +186,7 @@ namespace Talrotro.FunctionBuilder.UI.Parser.ExpressionParser2
         private static int ClosingParenthesis(string text, int start)
         {
             int depth = 0;
-            for (int i = start; i < text.Length && i >= 0; i++)
+            for (int i = start; i < text.Length; i++)
             {
                 if (text[i] == '"')
                 {
