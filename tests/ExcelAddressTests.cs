@@ -7,7 +7,7 @@ public class ExcelAddressTests
     [InlineData("[Book1.xlsx]Sheet1!$B$2", "Book1.xlsx", "Sheet1", "B2")]
     [InlineData("Sheet1!B2:D4", null, "Sheet1", "B2:D4")]
     [InlineData("'My Sheet'!B2", null, "My Sheet", "B2")]
-    [InlineData("'[Book 1.xlsx]It''s'!$AA$10", "Book 1.xlsx", "It's", "AA10")]
+    [InlineData("'[Bob''s Book.xlsx]It''s'!$AA$10", "Bob's Book.xlsx", "It's", "AA10")]
     [InlineData("B2", null, null, "B2")]
     public void ParsesBookSheetAndLocalAddress(string text, string book, string sheet, string local)
     {

@@ -15,6 +15,7 @@ public class ExcelWorkbookTests
 
     public ExcelWorkbookTests()
     {
+        _app.Workbooks.Add("Book2.xlsx").Sheets.Add("Data").get_Range("B1").Value = 7.0;
         var book = _app.Workbooks.Add("Book1.xlsx");
         _data = book.Sheets.Add("Data");
         _other = book.Sheets.Add("Other");
@@ -41,9 +42,10 @@ public class ExcelWorkbookTests
     }
 
     [Fact]
-    public void EvaluateGivesTheValueOfTheReferencedCell()
+    public void EvaluateGivesTheValueOfTheReferencedCellInItsSheetAndBook()
     {
         Assert.Equal(42.5, ExcelUtil.Evaluate(_other, "Data!$B$1"));
+        Assert.Equal(7.0, ExcelUtil.Evaluate(_other, "[Book2.xlsx]Data!$B$1"));
         Assert.Equal("IBM US Equity", ExcelUtil.Evaluate(_data, "A1:B2"));
     }
 

@@ -15,15 +15,15 @@ public class MetadataTests
     }
 
     [Fact]
-    public void LookupsFindKnownFunctionsAndHiddenOnesOnlyWhenAsked()
+    public void LookupsFindKnownFunctionsAndHiddenOnesUnlessVisibleOnly()
     {
         var metadata = FunctionBuilderMetadataBuilder.Build();
         Assert.True(metadata.TryGetFunctionMetadata("bdh.1PT", out var found, false));
         found.IsVisible = false;
 
-        Assert.False(metadata.TryGetFunctionMetadata("BDH.1pt", out _, false));
-        Assert.True(metadata.TryGetFunctionMetadata("BDH.1pt", out _, true));
-        Assert.False(metadata.TryGetFunctionMetadata("SUM", out var unknown, true));
+        Assert.True(metadata.TryGetFunctionMetadata("BDH.1pt", out _, false));
+        Assert.False(metadata.TryGetFunctionMetadata("BDH.1pt", out _, true));
+        Assert.False(metadata.TryGetFunctionMetadata("SUM", out var unknown, false));
         Assert.Null(unknown);
     }
 }

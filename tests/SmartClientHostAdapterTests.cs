@@ -21,6 +21,7 @@ public class SmartClientHostAdapterTests
     private class Sinks : IUserInterfaceHostEventSink, ISmartClientHostEventSink, IMessageServiceEventSink, IOfficeHostEventSink
     {
         public List<string> Events { get; } = new List<string>();
+        public bool MayClose;
 
         public void OnSmartClientHostConnected() => Events.Add("connected");
         public void OnSmartClientHostDisconnected() => Events.Add("disconnected");
@@ -28,12 +29,12 @@ public class SmartClientHostAdapterTests
         public void OnDeactivateRequested(IDictionary<string, string> args) => Events.Add("deactivate");
         public void OnDisplayHelp(IDictionary<string, string> args) => Events.Add("help");
         public void OnRemoteCloseRequested(object requestCorrelator, IDictionary<string, string> args) => Events.Add("close " + requestCorrelator);
-        public bool OnApplicationCloseRequested(object requestCorrelator, IDictionary<string, string> args) => true;
+        public bool OnApplicationCloseRequested(object requestCorrelator, IDictionary<string, string> args) => MayClose;
         public void OnInitialize(IDictionary<string, string> args) => Events.Add("initialize");
         public void OnFinalize(IDictionary<string, string> args) => Events.Add("finalize");
         public void OnOnewayMessageReceived(IDictionary<string, string> onewayMessage) => Events.Add("message");
         public void OnRequestMessageReceived(object requestCorrelator, IDictionary<string, string> onewayMessage) => Events.Add("request");
-        public void OnCellChanged(ExcelAddress newCellAddress) => Events.Add("cell " + newCellAddress);
+        public void OnCellChanged(ExcelAddress newCellAddress) => Events.Add("cell " + (newCellAddress?.ToString() ?? "null"));
         public void OnWorksheetActivated(string worksheetName) => Events.Add("sheet activated");
         public void OnWorksheetDeactivated(string worksheetName) => Events.Add("sheet deactivated");
         public void OnWorkbookBeforeClose(string workbookName) => Events.Add("book closing");
@@ -68,11 +69,27 @@ public class SmartClientHostAdapterTests
         _host.ChangeCell("[Book1.xlsx]Sheet1!$A$1");
         adapter.RegisterSheetSelectionChangeHandler(_sinks);
         _host.ChangeCell("[Book1.xlsx]Sheet1!$B$2");
+        _host.ChangeCell("[Book1.xlsx]Sheet1!$C:$C");
         adapter.UnregisterSheetSelectionChangeHandler();
         _host.ChangeCell("[Book1.xlsx]Sheet1!$C$3");
 
-        Assert.Equal(new[] { "cell [Book1.xlsx]Sheet1!B2" }, _sinks.Events);
-        Assert.Equal(3, _context.Posted);
+        Assert.Equal(new[] { "cell [Book1.xlsx]Sheet1!B2", "cell null" }, _sinks.Events);
+        Assert.Equal(4, _context.Posted);
+    }
+
+    [Fact]
+    public void TheHostsDeactivateHidesThePlugInAndApplicationCloseGetsTheSinksAnswer()
+    {
+        var adapter = new SmartClientHostAdapter(_host, _context, false);
+        adapter.SetEventSinks(_sinks, _sinks, _sinks);
+
+        adapter.Deactivate(false);
+
+        Assert.Equal(new[] { "deactivate" }, _sinks.Events);
+        Assert.False(_host.RequestApplicationClose(9, new Dictionary<string, string>()));
+        _sinks.MayClose = true;
+        Assert.True(_host.RequestApplicationClose(9, new Dictionary<string, string>()));
+        Assert.Equal(2, _context.Sent);
     }
 
     [Fact]

@@ -24,7 +24,7 @@ namespace Talrotro.Util
         public ExcelAddress(string address)
         {
             var match = Match(address) ?? throw new ArgumentException($"'{address}' is not an Excel address.", nameof(address));
-            Book = match.Groups["book"].Success ? match.Groups["book"].Value : null;
+            Book = match.Groups["book"].Success ? match.Groups["book"].Value.Replace("''", "'") : null;
             Sheet = match.Groups["sheet"].Success ? match.Groups["sheet"].Value.Replace("''", "'") : null;
             ColumnNum = ColumnNumber(match.Groups["column"].Value);
             RowNum = int.Parse(match.Groups["row"].Value, CultureInfo.InvariantCulture) - 1;

@@ -28,16 +28,25 @@ namespace OfficeHosting
         public event Action<object, IDictionary<string, string>> RemoteCloseRequested;
         public event Action<string> CellChanged;
 
+        /// <summary>Asks whether the Office application may close; true when nothing answers.</summary>
+        public event Func<object, IDictionary<string, string>, bool> ApplicationCloseRequested;
+
         public void Connect() => Connected?.Invoke();
         public void Disconnect() => Disconnected?.Invoke();
         public void RequestActivate(object requestCorrelator, IDictionary<string, string> args) => ActivateRequested?.Invoke(requestCorrelator, args);
         public void RequestDeactivate(IDictionary<string, string> args) => DeactivateRequested?.Invoke(args);
         public void RequestRemoteClose(object requestCorrelator, IDictionary<string, string> args) => RemoteCloseRequested?.Invoke(requestCorrelator, args);
         public void ChangeCell(string address) => CellChanged?.Invoke(address);
+        public bool RequestApplicationClose(object requestCorrelator, IDictionary<string, string> args) => ApplicationCloseRequested?.Invoke(requestCorrelator, args) ?? true;
 
         public void SendOnewayMessage(IDictionary<string, string> message, bool flag) => Record(nameof(SendOnewayMessage), message, flag);
         public void SetWindowCaption(string caption) => Record(nameof(SetWindowCaption), caption);
-        public void Deactivate(bool wait) => Record(nameof(Deactivate), wait);
+        /// <summary>As the service does, asks the plug-in to hide its UI.</summary>
+        public void Deactivate(bool wait)
+        {
+            Record(nameof(Deactivate), wait);
+            RequestDeactivate(new Dictionary<string, string>());
+        }
         public void Reposition() => Record(nameof(Reposition));
         public void Show() => Record(nameof(Show));
         public void SetOfficeFocus() => Record(nameof(SetOfficeFocus));

@@ -27,10 +27,10 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
             return errors;
         }
 
-        public bool TryGetFunctionMetadata(string id, out IFunctionMetadata functionMetadata, bool includeHidden)
+        public bool TryGetFunctionMetadata(string id, out IFunctionMetadata functionMetadata, bool visibleOnly)
         {
             functionMetadata = Functions.FirstOrDefault(f => string.Equals(f.Id, id, StringComparison.InvariantCultureIgnoreCase)
-                                                            && (includeHidden || f.IsVisible));
+                                                            && (!visibleOnly || f.IsVisible));
             return functionMetadata != null;
         }
     }

@@ -10,7 +10,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Interfaces
         /// <summary>What is wrong with the metadata, one text a fault.</summary>
         List<string> GetSanityErrors();
 
-        /// <summary>Finds a function by id, ignoring case; a hidden one only when includeHidden.</summary>
-        bool TryGetFunctionMetadata(string id, out IFunctionMetadata functionMetadata, bool includeHidden);
+        /// <summary>Finds a function by id, ignoring case; one that the host filter hid only when not visibleOnly.</summary>
+        bool TryGetFunctionMetadata(string id, out IFunctionMetadata functionMetadata, bool visibleOnly);
     }
 }

@@ -24,7 +24,7 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
 
         public void ApplyRecipeToTokenHierarchy()
         {
-            if (!_metadataHelper.Metadata.TryGetFunctionMetadata(_recipe.FunctionId, out _, true))
+            if (!_metadataHelper.Metadata.TryGetFunctionMetadata(_recipe.FunctionId, out _, false))
             {
                 return;
             }

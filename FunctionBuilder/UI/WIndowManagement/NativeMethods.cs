@@ -41,7 +41,16 @@ namespace Talrotro.FunctionBuilder.UI.WIndowManagement
         [DllImport("user32.dll")]
         internal static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint flags);
 
-        [DllImport("user32.dll", EntryPoint = "SetWindowLongPtr")]
-        internal static extern IntPtr SetWindowLongPtr(IntPtr hWnd, int index, IntPtr newLong);
+        /// <summary>user32 exports SetWindowLongPtrW in 64-bit processes only; 32-bit ones have SetWindowLongW.</summary>
+        internal static IntPtr SetWindowLongPtr(IntPtr hWnd, int index, IntPtr newLong)
+        {
+            return IntPtr.Size == 8 ? SetWindowLongPtrW(hWnd, index, newLong) : new IntPtr(SetWindowLongW(hWnd, index, newLong.ToInt32()));
+        }
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr SetWindowLongPtrW(IntPtr hWnd, int index, IntPtr newLong);
+
+        [DllImport("user32.dll")]
+        private static extern int SetWindowLongW(IntPtr hWnd, int index, int newLong);
     }
 }

@@ -11,11 +11,12 @@ namespace Talrotro.Util.Excel
             GetWorksheet(app, address).get_Range(address.LocalAddress).Formula = formula;
         }
 
-        /// <summary>The value of the top-left cell that a reference names, on the worksheet unless the reference names another sheet.</summary>
+        /// <summary>The value of the top-left cell that a reference names, on the worksheet unless the reference names another sheet or book.</summary>
         public static object Evaluate(Worksheet worksheet, string reference)
         {
             var address = new ExcelAddress(reference);
-            var sheet = address.Sheet == null ? worksheet : (Worksheet)worksheet.Parent.Sheets[address.Sheet];
+            var workbook = address.Book == null ? worksheet.Parent : worksheet.Parent.Application.Workbooks[address.Book];
+            var sheet = address.Sheet == null ? worksheet : (Worksheet)workbook.Sheets[address.Sheet];
             return sheet.get_Range(address.Resize(1, 1).LocalAddress).Value;
         }
 

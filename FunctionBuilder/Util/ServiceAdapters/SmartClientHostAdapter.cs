@@ -8,7 +8,9 @@ namespace Talrotro.Util.ServiceAdapters
     /// <summary>
     /// Joins the Office hosting service behind the cookie to the plug-in: calls go to the host,
     /// and the host's events reach the sinks through the synchronization context captured at
-    /// creation (with Send when synchronous, else Post; directly when there is none).
+    /// creation (with Send when synchronous, else Post; directly when there is none). A cell
+    /// change that is not a cell or block address (a whole column or row, several areas) reaches
+    /// the sink as null.
     /// </summary>
     public class SmartClientHostAdapter
     {
@@ -32,7 +34,13 @@ namespace Talrotro.Util.ServiceAdapters
             _host.ActivateRequested += (correlator, args) => Dispatch(() => _userInterfaceSink?.OnActivateRequested(correlator, args));
             _host.DeactivateRequested += args => Dispatch(() => _userInterfaceSink?.OnDeactivateRequested(args));
             _host.RemoteCloseRequested += (correlator, args) => Dispatch(() => _userInterfaceSink?.OnRemoteCloseRequested(correlator, args));
-            _host.CellChanged += address => Dispatch(() => _officeSink?.OnCellChanged(new ExcelAddress(address)));
+            _host.CellChanged += address => Dispatch(() => _officeSink?.OnCellChanged(ExcelAddress.IsAddressFormatValid(address) ? new ExcelAddress(address) : null));
+            _host.ApplicationCloseRequested += (correlator, args) =>
+            {
+                bool mayClose = true;
+                Dispatch(() => mayClose = _userInterfaceSink?.OnApplicationCloseRequested(correlator, args) ?? true, true);
+                return mayClose;
+            };
         }
 
         public IDictionary<string, string> InitializationParameters => _host.InitializationParameters;
@@ -71,13 +79,14 @@ namespace Talrotro.Util.ServiceAdapters
 
         public void SetOfficeFocus() => _host.SetOfficeFocus();
 
-        private void Dispatch(Action action)
+        /// <summary>A question that the host waits on for its answer is always sent.</summary>
+        private void Dispatch(Action action, bool answerAwaited = false)
         {
             if (_synchronizationContext == null)
             {
                 action();
             }
-            else if (_synchronous)
+            else if (_synchronous || answerAwaited)
             {
                 _synchronizationContext.Send(_ => action(), null);
             }
