@@ -24,6 +24,7 @@ public class FormulaModelTests
         Assert.Equal(Formula, _formatter.FormatAsExcelExpression(hierarchy));
         Assert.Equal(Formula.Substring(1), _formatter.Format(hierarchy));
         Assert.Equal(Formula.Substring(1), _formatter.Format(_parser.Parse(Formula.Substring(1), HostingAppEnum.Word)));
+        Assert.Equal(string.Empty, _formatter.FormatAsExcelExpression(_parser.Parse(string.Empty, HostingAppEnum.Excel)));
     }
 
     [Fact]

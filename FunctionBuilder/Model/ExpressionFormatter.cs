@@ -13,7 +13,8 @@ namespace Talrotro.FunctionBuilder.Model
             {
                 throw new FormatExpressionFailedException("The formula has errors: " + string.Join(" ", tokenHierarchy.Errors.Select(e => e.Text)));
             }
-            return "=" + Format(tokenHierarchy);
+            // A formula with no tokens gives "", so the host writes nothing.
+            return tokenHierarchy.Children.Any() ? "=" + Format(tokenHierarchy) : string.Empty;
         }
 
         /// <summary>Errors are written as they were typed.</summary>
