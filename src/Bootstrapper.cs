@@ -790,8 +790,13 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost
         /// </summary>
         void RegisterGlobalExceptionHandlers()
         {
-            // The handlers attach to process-wide events. Each bootstrap adds another pair that
-            // keeps this Bootstrapper alive and logs through its Logger.
+            // The handlers attach to process-wide events, so only the first bootstrap adds them;
+            // they keep that Bootstrapper alive and log through its Logger.
+            if (Interlocked.Exchange(ref _globalExceptionHandlersRegistered, 1) == 1)
+            {
+                return;
+            }
+
             AppDomain.CurrentDomain.UnhandledException += (sender, args) =>
                                                           {
                                                               Logger.GetLogger(this).Error("GLOBAL ERROR UnhandledException: " + args.ExceptionObject);
@@ -806,6 +811,11 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost
                                                                              };
         }        
         #endregion
+
+        /// <summary>
+        /// Set to 1 once the global exception handlers are registered in this process.
+        /// </summary>
+        private static int _globalExceptionHandlersRegistered;
 
         /// <summary>
         /// These are function Ids, compared ignoring case. Word shows only these.

@@ -35,18 +35,18 @@ public class ExcelExternalValueServiceTests
         var result = (await Service(resolver).GetExternalValueAsync(new[] { cell, typed, literal })).ToList();
 
         Assert.Equal(new[] { cell }, resolver.Received);
-        Assert.Equal(new[] { cell, typed }, result);
+        Assert.Equal(new[] { cell, typed, literal }, result);
         Assert.Equal("value of Sheet1!B2", cell.ResolvedValue);
         Assert.Equal("IBM US Equity", typed.ResolvedValue);
         Assert.Null(literal.ResolvedValue);
     }
 
     [Fact]
-    public async Task NothingToResolveGivesAnEmptyResultWithoutTheResolver()
+    public async Task OnlyLiteralsAreReturnedAsTheyAreWithoutTheResolver()
     {
         var literal = new ExternalValue { TextValue = "PX_LAST", IsValueLiteral = true };
 
-        Assert.Empty(await Service(null).GetExternalValueAsync(new[] { literal }));
+        Assert.Equal(new[] { literal }, await Service(null).GetExternalValueAsync(new[] { literal }));
     }
 
     [Fact]

@@ -59,8 +59,8 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Services
                 //create a list of literals
                 var literals = literalValues.Where(ev => !ExcelHelper.GetStringIsCellReference(ev.TextValue)).ToList();
 
-                // With no cell references and no non-literal values, the result is empty and the
-                // resolver is never needed.
+                // With no cell references and no non-literal values, the result is the literals
+                // alone and the resolver is never needed.
                 if (parameterCellReferences.Any() || nonLiteralValues.Any())
                 {
                     // A missing resolver is an error even when only non-literal values are
@@ -69,8 +69,8 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Services
                     {
                         IEnumerable<ExternalValue> resolvedCellValues = ExcelResolver.ResolveCellValues(parameterCellReferences);
 
-                        // Union the results
-                        taskCompletionSource.SetResult(resolvedCellValues.Union(nonLiteralValues));
+                        // Union the results; the literals stay as they are
+                        taskCompletionSource.SetResult(resolvedCellValues.Union(nonLiteralValues).Union(literals));
                     }
                     else
                     {
@@ -79,7 +79,7 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Services
                 }
                 else
                 {
-                    taskCompletionSource.SetResult(new ExternalValue[0]);
+                    taskCompletionSource.SetResult(literals);
                 }
 
             }

@@ -453,10 +453,11 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
             catch (Exception ex)
             {
                 ErrorLogAndDebug("IHost Error in SaveFunctionToTarget", ex);
+                saveToTargetException = new SaveToTargetFailedException("This formula could not be saved. Please try again, or hit ESCAPE to quit Function Builder.");
             }
 
-            // This throw is outside the try so the general handler above cannot log and discard
-            // it.
+            // This throw is outside the try so the general handler above cannot catch it and
+            // replace its message.
             if (saveToTargetException != null)
             {
                 throw saveToTargetException;
@@ -1036,7 +1037,8 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
                             {
                                 // Screen updating is turned off so the ENTER / reselect / F2 steps
                                 // above, and the restore in the later edit-mode block, are not
-                                // drawn. It is turned back on at the end of that later block.
+                                // drawn. It is turned back on at the end of that later block,
+                                // or in Activate's catch when activation fails before it.
                                 app.ScreenUpdating = false;
                                 Microsoft.Office.Interop.Excel.Range selectedCell = app.Selection as Microsoft.Office.Interop.Excel.Range;
                                 if (selectedCell != null)
@@ -1171,8 +1173,8 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
                                     // RESTORE ORIGINAL FORMULA IN CELL AFTER F2
                                     selectedCell.Formula = _backupCellFormulaText; // Put formula back, but keep in F2 - cancel F2 after restoring formula
                                     app.SendKeys("{F2}");
-                                    app.ScreenUpdating = true;
                                 }
+                                app.ScreenUpdating = true;
                             });
                         }
 
@@ -1266,6 +1268,12 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
             catch (Exception ex)
             {
                 ErrorLogAndDebug("Activate error", ex);
+                // An edit-mode activation that failed before its restoring block still turns
+                // Excel's screen updating back on.
+                if (_isExcelInEditMode)
+                {
+                    GarneLix.Excel.HostExcelApp.RentExcelInstance(HostAdapter.OfficeApplicationMoniker, (app) => app.ScreenUpdating = true);
+                }
             }
         }
 
