@@ -1269,10 +1269,18 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
             {
                 ErrorLogAndDebug("Activate error", ex);
                 // An edit-mode activation that failed before its restoring block still turns
-                // Excel's screen updating back on.
+                // Excel's screen updating back on. Reaching Excel may fail again here, and that
+                // is only logged, as the first failure is.
                 if (_isExcelInEditMode)
                 {
-                    GarneLix.Excel.HostExcelApp.RentExcelInstance(HostAdapter.OfficeApplicationMoniker, (app) => app.ScreenUpdating = true);
+                    try
+                    {
+                        GarneLix.Excel.HostExcelApp.RentExcelInstance(HostAdapter.OfficeApplicationMoniker, (app) => app.ScreenUpdating = true);
+                    }
+                    catch (Exception restoreEx)
+                    {
+                        ErrorLogAndDebug("Activate error restoring screen updating", restoreEx);
+                    }
                 }
             }
         }
