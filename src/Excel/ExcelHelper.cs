@@ -1,4 +1,3 @@
-using System.Windows.Automation.Peers;
 using Talrotro.Util;
 
 namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Excel

@@ -993,7 +993,6 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
                         break;
                     case HostingAppEnum.Word:
                         TraceLogAndDebug("GetHwndForHostApplication WORD");
-                        string officeApplicationMoniker = HostAdapter.OfficeApplicationMoniker;
                         break;
                 }
             }
@@ -1167,8 +1166,6 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
                                     string localAddress = selectedCell.get_Address(null, null, XlReferenceStyle.xlA1, true);
                                     _excelAddress = new ExcelAddress(localAddress);
                                     Title = GetTitle(_excelAddress);
-
-                                    string currentCellText = selectedCell.Formula as string;
 
                                     // RESTORE ORIGINAL FORMULA IN CELL AFTER F2
                                     selectedCell.Formula = _backupCellFormulaText; // Put formula back, but keep in F2 - cancel F2 after restoring formula
@@ -1501,7 +1498,7 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
         {
             // The title is the address's local form, so it changes whenever the target cell
             // changes.
-            return excelAddress.LocalAddress.ToString();
+            return excelAddress.LocalAddress;
         }
 
         private void TraceLogAndDebug(string msg)
