@@ -162,7 +162,7 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
         /// The model metadata helper.
         /// </value>
         [Microsoft.Practices.Unity.Dependency]
-        public IModelMetadataHelper MetdataHelper { get; set; }
+        public IModelMetadataHelper MetadataHelper { get; set; }
 
         /// <summary>
         /// Sets the parsing helper.
@@ -918,29 +918,29 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
                 // another book keep their full form.
                 if (_excelAddress != null && string.Equals(excelAddress.Book, _excelAddress.Book, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    int spacesToRemove = -1;
+                    int prefixLength = -1;
                     if (string.Equals(excelAddress.Sheet, _excelAddress.Sheet, StringComparison.InvariantCultureIgnoreCase))
                     {
                         int idx = excelAddressString.IndexOf('!');
                         if (idx >= 0)
                         {
-                            spacesToRemove = idx + 1;
+                            prefixLength = idx + 1;
                         }
                     }
                     else
                     {
                         int idx = excelAddressString.IndexOf(']');
                         // The book prefix is removed only when the text starts with '['. Otherwise
-                        // spacesToRemove stays -1 and the string is left whole.
+                        // prefixLength stays -1 and the string is left whole.
                         if (excelAddressString.StartsWith(@"[") && idx > 0)
                         {
-                            spacesToRemove = idx + 1;
+                            prefixLength = idx + 1;
                         }
                     }
 
-                    if (spacesToRemove >= 0)
+                    if (prefixLength >= 0)
                     {
-                        excelAddressString = excelAddressString.Substring(spacesToRemove);
+                        excelAddressString = excelAddressString.Substring(prefixLength);
                     }
                 }
 
@@ -1122,7 +1122,7 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
                                     tokenHierarchy = ExpressionParser.Parse(selectedCellText, HostingAppEnum.Excel);
                                     if (recipe != null)
                                     {
-                                        var modelRecipeHelper = new ModelRecipeHelper(tokenHierarchy, recipe, MetdataHelper);
+                                        var modelRecipeHelper = new ModelRecipeHelper(tokenHierarchy, recipe, MetadataHelper);
                                         TraceLogAndDebug($"Activate EXCEL Applying launch recipe");
                                         modelRecipeHelper.ApplyRecipeToTokenHierarchy();
                                     }
@@ -1484,14 +1484,14 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.ViewModel
         {
             // An id that the metadata does not know, including the empty id used when no function
             // token exists, is metered as "UNK" rather than passed on as is.
-            string _functionId = "UNK";
+            string meteringFunctionId = "UNK";
             IFunctionMetadata metadata;
-            if (MetdataHelper.Metadata.TryGetFunctionMetadata(functionId, out metadata, false))
+            if (MetadataHelper.Metadata.TryGetFunctionMetadata(functionId, out metadata, false))
             {
-                _functionId = functionId;
+                meteringFunctionId = functionId;
             }
-            TraceLogAndDebug($"TAIL functionId={_functionId}");
-            return _functionId;
+            TraceLogAndDebug($"TAIL functionId={meteringFunctionId}");
+            return meteringFunctionId;
         }
 
         private string GetTitle(ExcelAddress excelAddress)
