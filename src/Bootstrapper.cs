@@ -128,8 +128,8 @@ namespace Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost
                 // ContainsKey is checked first so a missing key does not throw
                 // KeyNotFoundException. The value is trimmed and compared ignoring case, so "
                 // ofc.functionbuilder_noresize " still matches.
-                if (hostViewModel.HostAdapter.InitializationParameters.ContainsKey("__reservedEntityName__")
-                    && hostViewModel.HostAdapter.InitializationParameters["__reservedEntityName__"].Trim().Equals(NORESIZE_COMPONENT_NAME, StringComparison.InvariantCultureIgnoreCase))
+                if (hostViewModel.HostAdapter.InitializationParameters.ContainsKey(FunctionBuilderHostViewModel.COMPONENT_NAME_KEY)
+                    && hostViewModel.HostAdapter.InitializationParameters[FunctionBuilderHostViewModel.COMPONENT_NAME_KEY].Trim().Equals(NORESIZE_COMPONENT_NAME, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Window handling is disabled only for the no-resize component name. Every
                     // other host keeps the view model's default.
